@@ -2,7 +2,6 @@ using Aspose.Pdf;
 using Aspose.Pdf.Text;
 using CommunityToolkit.Mvvm.Input;
 using DocumentOprations.Models;
-using Document_Viewer.MemoryAllocation.Core;
 using Document_Viewer.Models;
 using Document_Viewer.Services;
 using Document_Viewer.Views;
@@ -71,7 +70,7 @@ namespace Document_Viewer.ViewModels
         {
             try
             {
-                m_licenseController = new LicenseController(ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolIndex(), ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName());
+                m_licenseController = new LicenseController(ApplicationConfig.GetObject.GetToolObject().GetToolIndex(), ApplicationConfig.GetObject.GetToolObject().GetToolName());
                 // The ctor subscribes to license changes so that m_ToolVersion, and with it the
                 // trial stamp decision in RemoveAsync, follows activation without reopening the
                 // page.
@@ -645,7 +644,7 @@ namespace Document_Viewer.ViewModels
                     (_selectedImageMetadataMap == null ||
                      _selectedImageMetadataMap.Count == 0))
                 {
-                    MessageBox.Show("Please select at least one image watermark to proceed.", ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(),
+                    MessageBox.Show("Please select at least one image watermark to proceed.", ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                         MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
@@ -1303,7 +1302,7 @@ namespace Document_Viewer.ViewModels
             {
                 var result = MessageBox.Show(
                     "Are you sure you want to go back to the Home page?",
-                    ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName(),
+                    ApplicationConfig.GetObject.GetToolObject().GetToolName(),
                     MessageBoxButton.YesNo,
                     MessageBoxImage.Question
                 );
@@ -1369,7 +1368,7 @@ namespace Document_Viewer.ViewModels
                 if (pageCount == 0)
                     return;
                 // The stamp text is the tool name, taken from application config.
-                string demoText = ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolName();
+                string demoText = ApplicationConfig.GetObject.GetToolObject().GetToolName();
                 Font watermarkFont;
                 try
                 {
@@ -1447,7 +1446,7 @@ namespace Document_Viewer.ViewModels
                 {
                     m_ToolVersion =
                         m_licenseController.GetLicenceStatus(15);
-                    toolversion = ApplicationConfig.ApplicationConfig.GetObject.GetToolObject().GetToolVersion().ToString();
+                    toolversion = ApplicationConfig.GetObject.GetToolObject().GetToolVersion().ToString();
                     OnPropertyChanged("toolversion");
                 });
             }

@@ -75,6 +75,21 @@ namespace Document_Viewer.Views
             }
         }
 
+        /// <summary>
+        /// The nearest T at or above the element in the visual tree, or null.
+        /// </summary>
+        private static T FindParent<T>(DependencyObject child) where T : DependencyObject
+        {
+            for (var d = child; d != null; d = VisualTreeHelper.GetParent(d))
+            {
+                if (d is T parent)
+                {
+                    return parent;
+                }
+            }
+            return null;
+        }
+
        
     }
 }

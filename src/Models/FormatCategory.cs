@@ -1,0 +1,6 @@
+namespace Document_Viewer.Models
+{
+    public class FormatCategory : SelectableItem
+    {
+    }
+}
