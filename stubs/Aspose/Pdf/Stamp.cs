@@ -1,8 +1,10 @@
 // Stand-in for Aspose.Pdf.Stamp, TextStamp, ImageStamp, the alignments and Color (Aspose.PDF is not
 // served). Page.AddStamp draws them with PDFsharp 6.2.4's XGraphics.
 using System;
+using System.Text.RegularExpressions;
 using Aspose.Pdf.Text;
 using PdfSharp.Drawing;
+using PdfSharp.Pdf.Advanced;
 
 namespace Aspose.Pdf
 {
@@ -105,10 +107,17 @@ namespace Aspose.Pdf
 
         internal override void Draw(XGraphics gfx, XRect bounds)
         {
-            // XGraphics has no opacity for images. Filling an empty rectangle with a translucent
-            // brush sets the fill opacity of the graphics state, which the image is then painted with.
-            gfx.DrawRectangle(new XSolidBrush(Color.Black.ToXColor(Opacity)), bounds.X, bounds.Y, 0, 0);
+            var content = gfx.Internals.ContentStringBuilder;
+            int start = content.Length;
             gfx.DrawImage(_image, bounds);
+            // XGraphics paints images opaque. A graphics state with the stamp's opacity is set just
+            // before the "q ... cm /Name Do Q" that paints the image.
+            var document = gfx.PdfPage.Owner;
+            var state = new PdfExtGState(document) { NonStrokeAlpha = Opacity, StrokeAlpha = Opacity };
+            document.Internals.AddObject(state);
+            string stateName = gfx.PdfPage.Resources.AddExtGState(state);
+            var painted = Regex.Match(content.ToString(start, content.Length - start), @"q [^q]* Do Q\s*$");
+            content.Insert(start + painted.Index, stateName + " gs\n");
         }
     }
 
