@@ -208,6 +208,10 @@ namespace Document_Viewer.ViewModels
         private void SelectedFiles_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             OnPropertyChanged(nameof(HasFiles));
+            foreach (FileItem item in e.NewItems ?? Array.Empty<FileItem>())
+            {
+                item.PropertyChanged += SelectedFile_PropertyChanged;
+            }
         }
 
 

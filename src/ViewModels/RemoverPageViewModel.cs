@@ -357,6 +357,20 @@ namespace Document_Viewer.ViewModels
             return string.Empty;
         }
 
+        /// <summary>
+        /// Opens a chosen PDF with the password the home page collected for it, as
+        /// PdfWatermarkRemover does; a blank password counts as none.
+        /// </summary>
+        private Document OpenDocument(string pdfPath)
+        {
+            string password = _selectedFiles
+                .FirstOrDefault(x => x != null &&
+                    !string.IsNullOrWhiteSpace(x.FilePath) &&
+                    string.Equals(Path.GetFullPath(x.FilePath), Path.GetFullPath(pdfPath), StringComparison.OrdinalIgnoreCase))
+                ?.Password;
+            return string.IsNullOrWhiteSpace(password) ? new Document(pdfPath) : new Document(pdfPath, password);
+        }
+
 
         /// <summary>
         /// Streams preview items one page at a time. Each page's work runs on the thread pool, and
@@ -388,7 +402,7 @@ namespace Document_Viewer.ViewModels
                 // files appears once for each file.
                 var uniqueImageHashes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 using var document = await Task.Run(
-                        () => new Document(pdfPath),
+                        () => OpenDocument(pdfPath),
                         cancellationToken);
                 int pageCount = document.Pages.Count;
                 // Aspose page indexes start at 1 and run up to Count inclusive.
@@ -708,7 +722,7 @@ namespace Document_Viewer.ViewModels
                                 originalName + "_Removed.pdf");
                         await Task.Run(() =>
                         {
-                            using var document = new Document(inputPdf);
+                            using var document = OpenDocument(inputPdf);
                             // Text is stripped before images are hidden, and the trial stamp is
                             // added after both steps, so neither removal pass can touch the stamp.
                             if (SelectedRemovalMode == RemovalMode.Text || SelectedRemovalMode == RemovalMode.Both)
@@ -813,7 +827,7 @@ namespace Document_Viewer.ViewModels
 
                     using Document document =
                         await Task.Run(
-                            () => new Document(pdfPath));
+                            () => OpenDocument(pdfPath));
                     for (int pageNumber = 1;
                          pageNumber <= document.Pages.Count;
                          pageNumber++)

@@ -41,5 +41,30 @@ namespace Document_Viewer.Views
             viewModel.SelectImage(image);
             e.Handled = true;
         }
+
+        private void RemoveSelectedPreview_Click(object sender, RoutedEventArgs e)
+        {
+            RemoverPageViewModel viewModel = DataContext as RemoverPageViewModel;
+            if (viewModel == null) return;
+            viewModel.RemoveSelectedPreview();
+        }
+
+        private void ClearImages_Click(object sender, RoutedEventArgs e)
+        {
+            RemoverPageViewModel viewModel = DataContext as RemoverPageViewModel;
+            if (viewModel == null) return;
+            viewModel.ClearImages();
+        }
+
+        private void TextItem_Click(object sender, RoutedEventArgs e)
+        {
+            CheckBox checkBox = sender as CheckBox;
+            if (checkBox == null) return;
+            PdfTextItem textItem = checkBox.DataContext as PdfTextItem;
+            if (textItem == null) return;
+            RemoverPageViewModel viewModel = DataContext as RemoverPageViewModel;
+            if (viewModel == null) return;
+            viewModel.ToggleTextSelection(textItem, checkBox.IsChecked == true);
+        }
     }
 }
