@@ -137,7 +137,8 @@ namespace Document_Viewer.ViewModels
                 SelectedFiles.CollectionChanged += SelectedFiles_CollectionChanged;
                 _logger = new LogGenerator("Homevmlog");
                 AddFilesCommand = new RelayCommand(AddFiles);
-                WithoutPreviewCommand = new RelayCommand(OpenWaterMarkRemoverPage);
+                WithoutPreviewCommand = new RelayCommand(o => OpenWaterMarkRemoverPage((files, folder) => new RemoverPage(files, folder)));
+                WithPreviewCommand = new RelayCommand(o => OpenWaterMarkRemoverPage((files, folder) => new WaterMarkEditor(files, folder)));
                 RemoveCommand = new RelayCommand(o => RemoveSelected());
                 RemoveWaterMarkCommand = new RelayCommand(o => RemoveWatermarkBtn());
                 RemoveAllCommand = new RelayCommand(o => RemoveAllFiles());
@@ -1370,7 +1371,11 @@ namespace Document_Viewer.ViewModels
         public Action ShowOverlay { get; set; }
         public Action HideOverlay { get; set; }
 
-        private async void OpenWaterMarkRemoverPage()
+        /// <summary>
+        /// Opens the page that createPage makes for the chosen files and the output folder: the
+        /// remover page or the watermark editor.
+        /// </summary>
+        private async void OpenWaterMarkRemoverPage(Func<ObservableCollection<FileItem>, string, System.Windows.Controls.UserControl> createPage)
         {
             if (SelectedFiles == null || SelectedFiles.Count == 0)
             {
@@ -1442,7 +1447,7 @@ namespace Document_Viewer.ViewModels
                             main.Show();
                         }
                     }
-                    main.OpenPage(new RemoverPage(filesToOpen, OutputFolder));
+                    main.OpenPage(createPage(filesToOpen, OutputFolder));
 
                     main.Activate();
                     // Setting Topmost on and then off brings the window in front of others without
