@@ -33,11 +33,14 @@ namespace Document_Viewer.Tests
             string content =
                 TestPdf.Placed("/Diagonal", 45, 400, 300, 306, 396) +
                 TestPdf.Placed("/Cover", 0, 520, 640, 306, 396) +
-                "q 60 0 0 40 20 20 cm /Logo Do Q BT /F1 12 Tf 72 720 Td (Quarterly report) Tj ET";
+                "q 60 0 0 40 20 20 cm /Logo Do Q BT /F1 12 Tf 72 720 Td (Quarterly report) Tj ET " +
+                "q 20 0 0 20 560 20 cm BI /W 2 /H 1 /CS /G /BPC 8 ID az EI Q";
             TestPdf.Write(_input, content, new[] { "/Diagonal", "/Cover", "/Logo" });
 
             new PdfWatermarkRemover(_input, _output, null).Remove(true, CancellationToken.None);
 
+            // Checked first: PDFsharp does not return from reading an inline image that lost its data.
+            Assert.Contains("BI /W 2 /H 1 /CS /G /BPC 8 ID az EI", TestPdf.Content(_output));
             Assert.Equal(new[] { "/Logo" }, TestPdf.Operands(_output, "Do"));
             Assert.Equal(new[] { "(Quarterly report)" }, TestPdf.Operands(_output, "Tj"));
         }

@@ -69,6 +69,20 @@ namespace Document_Viewer.Tests
         }
 
         /// <summary>
+        /// The first page's content as written.
+        /// </summary>
+        internal static string Content(string path)
+        {
+            using var document = PdfReader.Open(path, PdfDocumentOpenMode.Import);
+            var content = new StringBuilder();
+            foreach (var part in document.Pages[0].Contents)
+            {
+                content.Append(Encoding.Latin1.GetString(part.Stream.UnfilteredValue));
+            }
+            return content.ToString();
+        }
+
+        /// <summary>
         /// The operands of every operator of that name on the first page, as content text.
         /// </summary>
         internal static string[] Operands(string path, string operatorName, string password = null)

@@ -2,6 +2,10 @@
 // The page's content is read once into operators; absorbers, Hide, Artifacts.Delete and setting a
 // fragment's text change those operators, which are written back before a stamp is drawn and when
 // the document is saved.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using Aspose.Pdf.Text;
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
@@ -12,7 +16,10 @@ namespace Aspose.Pdf
 {
     public sealed class Page
     {
+        private static readonly Regex InlineImagePattern = new Regex(@"(?<=^|\s)BI\s.*?\sID\s.*?\sEI(?=\s|$)", RegexOptions.Singleline);
+        private static readonly Regex BareInlineImagePattern = new Regex(@"(?<=^|\s)BI(?=\s)");
         private CSequence _content;
+        private Dictionary<COperator, string> _inlineImages;
         private bool _contentChanged;
 
         internal Page(PdfPage pdfPage, int number)
@@ -39,7 +46,28 @@ namespace Aspose.Pdf
 
         internal PdfPage PdfPage { get; }
 
-        internal CSequence Content => _content ??= ContentReader.ReadContent(PdfPage);
+        internal CSequence Content
+        {
+            get
+            {
+                if (_content == null)
+                {
+                    var read = new StringBuilder();
+                    foreach (var part in PdfPage.Contents)
+                    {
+                        read.Append(Encoding.Latin1.GetString(part.Stream.UnfilteredValue)).Append('\n');
+                    }
+                    string content = read.ToString();
+                    _content = ContentReader.ReadContent(Encoding.Latin1.GetBytes(content));
+                    // PDFsharp reads an inline image (BI dictionary ID data EI) as a bare BI and
+                    // drops the rest, so each BI keeps its text to be written back.
+                    var inlineImages = InlineImagePattern.Matches(content);
+                    var bareImages = _content.OfType<COperator>().Where(op => op.OpCode.OpCodeName == OpCodeName.BI).ToList();
+                    _inlineImages = bareImages.Zip(inlineImages, (op, match) => (op, match.Value)).ToDictionary(pair => pair.op, pair => pair.Value);
+                }
+                return _content;
+            }
+        }
 
         public void Accept(ImagePlacementAbsorber visitor)
         {
@@ -109,7 +137,9 @@ namespace Aspose.Pdf
         {
             if (_contentChanged)
             {
-                PdfPage.Contents.ReplaceContent(_content);
+                var inlineImages = new Queue<string>(_content.OfType<COperator>().Where(_inlineImages.ContainsKey).Select(op => _inlineImages[op]));
+                string content = BareInlineImagePattern.Replace(Encoding.Latin1.GetString(_content.ToContent()), match => inlineImages.Count > 0 ? inlineImages.Dequeue() : match.Value);
+                PdfPage.Contents.ReplaceContent(_content).Stream.Value = Encoding.Latin1.GetBytes(content);
                 _contentChanged = false;
             }
         }
