@@ -352,9 +352,22 @@ namespace Document_Viewer.ViewModels
             }
         }
 
+        /// <summary>
+        /// A preview's FileName is "&lt;pdf name&gt;_P&lt;page&gt;_Img&lt;n&gt;.jpg". Returns the chosen file
+        /// whose name without extension is exactly "&lt;pdf name&gt;", or string.Empty.
+        /// </summary>
         private string GetPdfPathFromImageFileName(PdfImageItem image)
         {
-            return string.Empty;
+            if (string.IsNullOrWhiteSpace(image?.FileName))
+                return string.Empty;
+            Match match = Regex.Match(
+                Path.GetFileNameWithoutExtension(image.FileName), @"^(.*)_P\d+_Img\d+$");
+            if (!match.Success)
+                return string.Empty;
+            return _selectedFiles.FirstOrDefault(x => x != null &&
+                    !string.IsNullOrWhiteSpace(x.FilePath) &&
+                    string.Equals(Path.GetFileNameWithoutExtension(x.FilePath), match.Groups[1].Value, StringComparison.Ordinal))
+                ?.FilePath ?? string.Empty;
         }
 
         /// <summary>
@@ -444,9 +457,9 @@ namespace Document_Viewer.ViewModels
                                 continue;
                             globalImageNumber++;
                             // Example: page 3, second placement of "Report.pdf" gives
-                            // "Report_P3_Img2.jpg". GetImageIndexFromFileName and
-                            // FindPdfPathForSelectedImage parse this pattern, so they must change
-                            // together with it.
+                            // "Report_P3_Img2.jpg". GetImageIndexFromFileName,
+                            // GetPdfPathFromImageFileName and FindPdfPathForSelectedImage parse
+                            // this pattern, so they must change together with it.
                             string fileName = $"{pdfFileNameWithoutExt}_P{pageNumber}_Img{pageImageNumber}.jpg";
                             string imagePath = Path.Combine(this._imageExtractionFolder, fileName);
                             try
@@ -685,6 +698,7 @@ namespace Document_Viewer.ViewModels
                         parentWindow.Activate();
                     }
                 };
+                progressWindow.CancellationToken.Register(_removeCancellationTokenSource.Cancel);
                 progressWindow.Show();
                 progressWindow.Activate();
                 IsRemoving = true;
@@ -759,7 +773,7 @@ namespace Document_Viewer.ViewModels
                     GC.Collect();
                     GC.WaitForPendingFinalizers();
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException)
                 {
                     logger.WriteLog(ex.ToString(), 1047, nameof(RemoveAsync));
                 }
@@ -958,9 +972,9 @@ namespace Document_Viewer.ViewModels
 
 
         /// <summary>
-        /// Returns null when nothing matches. The fallback picks the first file whose name without
-        /// extension plus "_P" starts the image name, so with both "A" and "A_P" selected, an image
-        /// from "A_P.pdf" can resolve to "A.pdf".
+        /// Returns null when nothing matches. An item found in _imageSourceMap resolves to its own
+        /// PDF. The fallback, for items with no entry, picks the first file whose name without
+        /// extension plus "_P" starts the image name.
         /// </summary>
         private string FindPdfPathForSelectedImage(
                                 PdfImageItem selectedImage)

@@ -304,6 +304,9 @@ namespace Document_Viewer.ViewModels
                     }
                 }
 
+                // No-op if the folder already exists, as on the home page and the remover page.
+                Directory.CreateDirectory(outputFolder);
+
                 // Create and show progress window
                  progressWindow = new ProgressWindow(outputFolder)
                 {
