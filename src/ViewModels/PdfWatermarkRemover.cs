@@ -127,7 +127,7 @@ return;
 cancellationToken.ThrowIfCancellationRequested();
 var imageAbsorber = new ImagePlacementAbsorber
 {
-IsReadOnlyMode = true
+IsReadOnlyMode = false
 };
 page.Accept(imageAbsorber);
 cancellationToken.ThrowIfCancellationRequested();

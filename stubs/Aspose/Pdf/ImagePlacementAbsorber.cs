@@ -30,7 +30,7 @@ namespace Aspose.Pdf
                 var image = xObjects.Elements.GetDictionary(((CName)op.Operands[0]).Name);
                 if (image != null && image.Elements.GetName("/Subtype") == "/Image")
                 {
-                    ImagePlacements.Add(new ImagePlacement(page, op, ctm, new XImage(image)));
+                    ImagePlacements.Add(new ImagePlacement(page, op, ctm, new XImage(image), IsReadOnlyMode));
                 }
             });
         }
@@ -40,11 +40,13 @@ namespace Aspose.Pdf
     {
         private readonly Page _page;
         private readonly COperator _operator;
+        private readonly bool _isReadOnly;
 
-        internal ImagePlacement(Page page, COperator op, XMatrix ctm, XImage image)
+        internal ImagePlacement(Page page, COperator op, XMatrix ctm, XImage image, bool isReadOnly)
         {
             _page = page;
             _operator = op;
+            _isReadOnly = isReadOnly;
             Image = image;
             // An image fills the unit square of its matrix; the rectangle bounds that square's corners.
             var corners = new[] { new XPoint(0, 0), new XPoint(1, 0), new XPoint(0, 1), new XPoint(1, 1) }.Select(ctm.Transform).ToArray();
@@ -59,10 +61,14 @@ namespace Aspose.Pdf
         public XImage Image { get; }
 
         /// <summary>
-        /// Takes this Do out of the page content.
+        /// Takes this Do out of the page content. A placement found in read-only mode can't change it.
         /// </summary>
         public void Hide()
         {
+            if (_isReadOnly)
+            {
+                throw new InvalidOperationException("The placement was found in read-only mode.");
+            }
             _page.RemoveOperators(_operator, _operator);
         }
     }
