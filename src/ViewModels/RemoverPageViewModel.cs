@@ -68,6 +68,8 @@ namespace Document_Viewer.ViewModels
 
         public RemoverPageViewModel(ObservableCollection<FileItem> selectedFiles, string outputFolder)
         {
+            // The logger comes first, so the catch below can log a failing licence lookup.
+            logger = new LogGenerator("WaterMarkRemover");
             try
             {
                 m_licenseController = new LicenseController(ApplicationConfig.GetObject.GetToolObject().GetToolIndex(), ApplicationConfig.GetObject.GetToolObject().GetToolName());
@@ -80,7 +82,6 @@ namespace Document_Viewer.ViewModels
                 // it without a null check of their own.
                 _selectedFiles = selectedFiles ?? new ObservableCollection<FileItem>();
                 _outputFolder = outputFolder ?? string.Empty;
-                logger = new LogGenerator("WaterMarkRemover");
                 // The command names the async void RemoveAsync directly, so that method must catch
                 // everything itself; nothing awaits it.
                 RemoveImageAndTextWaterMarkCommand = new RelayCommand(RemoveAsync);
@@ -414,9 +415,21 @@ namespace Document_Viewer.ViewModels
                 // drawn on many pages of one file appears only once, and the same image in two
                 // files appears once for each file.
                 var uniqueImageHashes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                using var document = await Task.Run(
-                        () => OpenDocument(pdfPath),
-                        cancellationToken);
+                Document openedDocument;
+                try
+                {
+                    openedDocument = await Task.Run(
+                            () => OpenDocument(pdfPath),
+                            cancellationToken);
+                }
+                catch (Exception ex) when (ex is not OperationCanceledException)
+                {
+                    // A PDF that can't be opened is logged and skipped; the later files are still
+                    // read.
+                    logger.WriteLog(ex.ToString(), 532, nameof(ExtractImagesStreamAsync));
+                    continue;
+                }
+                using var document = openedDocument;
                 int pageCount = document.Pages.Count;
                 // Aspose page indexes start at 1 and run up to Count inclusive.
                 for (int pageNumber = 1;
@@ -616,8 +629,9 @@ namespace Document_Viewer.ViewModels
 
         public async void RemoveAsync()
         {
-            // Repeated clicks during a run are ignored. IsRemoving is only set later, once the
-            // checks have passed and the progress window is shown.
+            // Repeated clicks during a run are ignored. IsRemoving is set before the checks, so a
+            // click while the selected images are still being mapped starts no second run; the
+            // outer finally clears it on every path.
             if (IsRemoving) return;
             ProgressWindow progressWindow = null;
             _removeCancellationTokenSource?.Dispose();
@@ -627,6 +641,7 @@ namespace Document_Viewer.ViewModels
                                 .OfType<ProgramMainWindow>()
                                 .FirstOrDefault()
                                 ?? Application.Current.MainWindow;
+            IsRemoving = true;
             try
             {
                 // The expired trial stops here, before any file is opened or output folder
@@ -701,7 +716,6 @@ namespace Document_Viewer.ViewModels
                 progressWindow.CancellationToken.Register(_removeCancellationTokenSource.Cancel);
                 progressWindow.Show();
                 progressWindow.Activate();
-                IsRemoving = true;
                 try
                 {
                     // The folder name uses the yyyyMMdd_HHmmss format, so two runs started within
@@ -734,7 +748,7 @@ namespace Document_Viewer.ViewModels
                             Path.Combine(
                                 removeOutputFolder,
                                 originalName + "_Removed.pdf");
-                        await Task.Run(() =>
+                        Task removal = Task.Run(() =>
                         {
                             using var document = OpenDocument(inputPdf);
                             // Text is stripped before images are hidden, and the trial stamp is
@@ -766,7 +780,19 @@ namespace Document_Viewer.ViewModels
                             }
                             document.Save(outputPdf);
                         }, token);
-                        processedCount++;
+                        // One failing PDF is logged and reported, and the batch goes on with the
+                        // next file.
+                        try
+                        {
+                            await removal;
+                            processedCount++;
+                        }
+                        catch (Exception ex) when (ex is not OperationCanceledException)
+                        {
+                            logger.WriteLog(ex.ToString(), 1047, nameof(RemoveAsync));
+                            MessageBox.Show("Could not remove watermarks from " + Path.GetFileName(inputPdf) + ":\n\n" + ex.Message,
+                                ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Error);
+                        }
                     }
                     progressWindow.ShowOutputFolder();
                     // Forces a collection after the batch to release memory held by the documents.
@@ -775,7 +801,11 @@ namespace Document_Viewer.ViewModels
                 }
                 catch (Exception ex) when (ex is not OperationCanceledException)
                 {
+                    // The progress window is closed, which enables the main window again.
+                    progressWindow.Close();
                     logger.WriteLog(ex.ToString(), 1047, nameof(RemoveAsync));
+                    MessageBox.Show("Error while removing watermarks:\n\n" + ex.Message,
+                        ApplicationConfig.GetObject.GetToolObject().GetToolName(), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                 finally
                 {
@@ -796,6 +826,10 @@ namespace Document_Viewer.ViewModels
             {
                 progressWindow?.Close();
                 logger.WriteLog(ex.ToString(), 1064, nameof(RemoveAsync));
+            }
+            finally
+            {
+                IsRemoving = false;
             }
         }
 
@@ -839,9 +873,20 @@ namespace Document_Viewer.ViewModels
                     if (!File.Exists(pdfPath))
                         continue;
 
-                    using Document document =
-                        await Task.Run(
-                            () => OpenDocument(pdfPath));
+                    Document openedDocument;
+                    try
+                    {
+                        openedDocument =
+                            await Task.Run(
+                                () => OpenDocument(pdfPath));
+                    }
+                    catch (Exception ex)
+                    {
+                        // A PDF that can't be opened gets no keys; the other PDFs still do.
+                        logger.WriteLog(ex.ToString(), 1190, nameof(BuildSelectedImageMetadataMapAsync));
+                        continue;
+                    }
+                    using Document document = openedDocument;
                     for (int pageNumber = 1;
                          pageNumber <= document.Pages.Count;
                          pageNumber++)
@@ -863,15 +908,16 @@ namespace Document_Viewer.ViewModels
                                     .Where(x => x != null)
                                     .ToArray();
                         cancellationToken.ThrowIfCancellationRequested();
+                        int pageImageNumber = 0;
                         for (int index = 0; index < placements.Length; index++)
                         {
                             cancellationToken.ThrowIfCancellationRequested();
                             var placement = placements[index];
                             if (placement?.Image == null)
                                 continue;
-                            // This is a 1-based position among the non-null placements, the same
-                            // count ExtractImagesStreamAsync wrote into the file name as _Img.
-                            int imageIndexOnPage = index + 1;
+                            // This is a 1-based position among the placements with an image, the
+                            // same count ExtractImagesStreamAsync wrote into the file name as _Img.
+                            int imageIndexOnPage = ++pageImageNumber;
                             cancellationToken.ThrowIfCancellationRequested();
                             var selectedImage =selectedImages.FirstOrDefault(x =>
                              x != null &&
@@ -1092,7 +1138,7 @@ namespace Document_Viewer.ViewModels
         /// <summary>
         /// Placements whose content key is selected are hidden on every page. They are collected
         /// first and hidden afterwards, so the placement list is not changed while it is being
-        /// scanned. Errors are swallowed, which leaves the pages processed so far changed.
+        /// scanned. Errors reach the caller, which then does not save the file.
         /// </summary>
         private static void RemoveSelectedImagesFromDocument(
             Document document,
@@ -1154,7 +1200,7 @@ namespace Document_Viewer.ViewModels
             }
             catch (Exception)
             {
-               
+                throw;
             }
         }
 
