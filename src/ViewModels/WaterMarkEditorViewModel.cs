@@ -113,6 +113,8 @@ namespace Document_Viewer.ViewModels
         }
         public WaterMarkEditorViewModel(ObservableCollection<FileItem> selectedFiles, string outputFolder)
         {
+            // The logger comes first, so the catch below can log a failing licence lookup.
+            logger = new LogGenerator("WaterMarkEditor");
             try
             {
                 m_licenseController = new LicenseController(ApplicationConfig.GetObject.GetToolObject().GetToolIndex(), ApplicationConfig.GetObject.GetToolObject().GetToolName());
@@ -125,7 +127,6 @@ namespace Document_Viewer.ViewModels
                 m_ToolVersion = m_licenseController.GetLicenceStatus(15);
 
                 _selectedFiles = selectedFiles ?? new ObservableCollection<FileItem>();
-                logger = new LogGenerator("WaterMarkEditor");
                 _outputFolder = outputFolder;
 
                 // Initialize watermark view models
@@ -138,8 +139,7 @@ namespace Document_Viewer.ViewModels
             }
             catch (Exception ex)
             {
-                // If anything above throws, commands and child view models may stay null. Also, if
-                // the failure comes before the logger is created, logger is still null here.
+                // If anything above throws, commands and child view models may stay null.
                 logger.WriteLog(ex.ToString());
             }
 
@@ -547,8 +547,9 @@ namespace Document_Viewer.ViewModels
             }
             catch (Exception ex)
             {
-                // Log error
+                // Logged and rethrown, as on the text path: the caller skips saving this file.
                 logger.WriteLog(ex.ToString());
+                throw;
             }
         }
 
@@ -776,7 +777,7 @@ namespace Document_Viewer.ViewModels
                     {
                         "Bold" => Aspose.Pdf.Text.FontStyles.Bold,
                         "Italic" => Aspose.Pdf.Text.FontStyles.Italic,
-                        "Bold Italic" => Aspose.Pdf.Text.FontStyles.Bold,
+                        "Bold Italic" => Aspose.Pdf.Text.FontStyles.Bold | Aspose.Pdf.Text.FontStyles.Italic,
                         _ => Aspose.Pdf.Text.FontStyles.Regular
                     },
                     ForegroundColor = ConvertToAsposeColor(settings.FontColor)
@@ -1083,7 +1084,7 @@ namespace Document_Viewer.ViewModels
                     // string.
                     case "BoldItalic":
                     case "Bold Italic":
-                        textState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold;
+                        textState.FontStyle = Aspose.Pdf.Text.FontStyles.Bold | Aspose.Pdf.Text.FontStyles.Italic;
                         break;
                     case "Regular":
                     case "Normal":
@@ -1172,6 +1173,7 @@ namespace Document_Viewer.ViewModels
             catch (Exception ex)
             {
                 logger.WriteLog(ex.ToString());
+                throw;
             }
         }
 

@@ -76,6 +76,7 @@ namespace Aspose.Pdf
             {
                 FontStyles.Bold => XFontStyleEx.Bold,
                 FontStyles.Italic => XFontStyleEx.Italic,
+                FontStyles.Bold | FontStyles.Italic => XFontStyleEx.BoldItalic,
                 _ => XFontStyleEx.Regular
             };
             return new XFont(_textState.Font.FamilyName, _textState.FontSize, style);

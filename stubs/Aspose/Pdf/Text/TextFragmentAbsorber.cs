@@ -1,6 +1,7 @@
 // Stand-in for Aspose.Pdf.Text.TextFragmentAbsorber, TextFragment, TextSearchOptions and TextState
 // (Aspose.PDF is not served), over PDFsharp 6.2.4: a fragment is one text-showing operator
 // (Tj, TJ, ' or ") in the page content.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -9,11 +10,12 @@ using PdfSharp.Pdf.Content.Objects;
 
 namespace Aspose.Pdf.Text
 {
+    [Flags]
     public enum FontStyles
     {
-        Regular,
-        Bold,
-        Italic
+        Regular = 0,
+        Bold = 1,
+        Italic = 2
     }
 
     public sealed class TextFragmentAbsorber
