@@ -589,10 +589,10 @@ namespace Document_Viewer.ViewModels
             }
         }
         /// <summary>
-        /// Opens the file for read and write with no sharing. An IOException means another process
-        /// holds it. Other exceptions, such as UnauthorizedAccessException for a read-only file,
-        /// are not caught here; they reach the catch in ProcessSingleFileAsync and the file is
-        /// dropped.
+        /// Opens the file for reading with no sharing, so a read-only file passes. An IOException
+        /// means another process holds it. Other exceptions, such as UnauthorizedAccessException
+        /// for a file the user may not read, are not caught here; they reach the catch in
+        /// ProcessSingleFileAsync and the file is dropped.
         /// </summary>
         private bool IsFileLocked(string filePath)
         {
@@ -603,7 +603,7 @@ namespace Document_Viewer.ViewModels
                 using (FileStream stream = File.Open(
                            filePath,
                            FileMode.Open,
-                           FileAccess.ReadWrite,
+                           FileAccess.Read,
                            FileShare.None))
                 {
                     stream.Close();
@@ -1155,8 +1155,10 @@ namespace Document_Viewer.ViewModels
                 {
                     case ".pdf":
                         // A wrong password throws, and the catch below turns that into false.
-                        var pdfDoc = new Document(filePath, password);
-                        return pdfDoc.Pages.Count > 0;
+                        using (var pdfDoc = new Document(filePath, password))
+                        {
+                            return pdfDoc.Pages.Count > 0;
+                        }
 
                     // Only PDFs can pass password validation; any other extension always fails.
                     default:

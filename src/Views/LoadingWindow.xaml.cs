@@ -17,7 +17,7 @@ namespace Document_Viewer.Views
 
         /// <summary>
         /// The owner is only known once the window handle exists, so the owner's state event is
-        /// hooked here rather than in the constructor.
+        /// hooked here rather than in the constructor, and unhooked when this window closes.
         /// </summary>
         protected override void OnSourceInitialized(EventArgs e)
         {
@@ -27,6 +27,8 @@ namespace Document_Viewer.Views
                 if (Owner != null)
                 {
                     Owner.StateChanged += Owner_StateChanged;
+                    Window owner = Owner;
+                    Closed += (s, args) => owner.StateChanged -= Owner_StateChanged;
                 }
             }
             catch (Exception ex)
