@@ -134,9 +134,7 @@ cancellationToken.ThrowIfCancellationRequested();
 // The placements are copied into an array so that hiding an image does not change the collection
 // being walked.
 var placements = imageAbsorber.ImagePlacements
-.Cast<ImagePlacement?>()
 .Where(p => p is not null)
-.Cast<ImagePlacement>()
 .ToArray();
 var imageCount = placements.Length;
 Log(

@@ -450,7 +450,7 @@ namespace Document_Viewer.ViewModels
                             IsReadOnlyMode = true
                         };
                         page.Accept(absorber);
-                        var placements = absorber.ImagePlacements.Cast<ImagePlacement>().Where(x => x != null).ToArray();
+                        var placements = absorber.ImagePlacements.Where(x => x != null).ToArray();
                         int pageImageNumber = 0;
                         foreach (var placement in placements)
                         {
@@ -904,7 +904,6 @@ namespace Document_Viewer.ViewModels
                         page.Accept(absorber);
                         var placements =
                             absorber.ImagePlacements
-                                    .Cast<ImagePlacement>()
                                     .Where(x => x != null)
                                     .ToArray();
                         cancellationToken.ThrowIfCancellationRequested();
@@ -927,16 +926,6 @@ namespace Document_Viewer.ViewModels
                             cancellationToken.ThrowIfCancellationRequested();
                             if (selectedImage == null)
                                 continue;
-                            double xPosition =
-                                placement.Rectangle.LLX;
-                            double yPosition =
-                                placement.Rectangle.LLY;
-                            double width =
-                                placement.Rectangle.Width;
-
-                            double height =
-                                placement.Rectangle.Height;
-
                             // The key is a hash of the image content, so hiding it later removes
                             // every placement of that image in the PDF, not just the one the user
                             // picked.
@@ -1166,7 +1155,6 @@ namespace Document_Viewer.ViewModels
                     };
                     page.Accept(absorber);
                     var placements = absorber.ImagePlacements
-                        .Cast<ImagePlacement>()
                         .Where(x => x != null)
                         .ToArray();
                     cancellationToken.ThrowIfCancellationRequested();
@@ -1177,8 +1165,6 @@ namespace Document_Viewer.ViewModels
                         var placement = placements[i];
                         if (placement?.Image == null)
                             continue;
-
-                        int imageIndexOnPage = i + 1;
 
                         string imageKey =
                             CreateImageUniqueKey(
