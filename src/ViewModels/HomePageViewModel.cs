@@ -79,7 +79,7 @@ namespace Document_Viewer.ViewModels
         public ICommand RemoveCommand { get; }
         public ICommand RemoveAllCommand { get; }
         LicenseController m_licenseController = null;
-        private bool _isRootVisible = true;
+        private bool _isRootEnabled = true;
         private void setAsposeLic()
         {
 
@@ -222,12 +222,12 @@ namespace Document_Viewer.ViewModels
         }
         public bool IsRootEnabled
         {
-            get => _isRootVisible;
+            get => _isRootEnabled;
             set
             {
-                if (_isRootVisible != value)
+                if (_isRootEnabled != value)
                 {
-                    _isRootVisible = value;
+                    _isRootEnabled = value;
                     OnPropertyChanged(nameof(IsRootEnabled));
                 }
             }
@@ -500,8 +500,7 @@ namespace Document_Viewer.ViewModels
                 // The list is always rebuilt with PDF only and every entry selected, whichever
                 // category is passed.
                 FileTypes.Clear();
-                int toolId = ToolId;
-                    AddPDFOnly();
+                AddPDFOnly();
                 AttachFileEvents();
                 foreach (var item in FileTypes)
                 {
