@@ -389,9 +389,9 @@ namespace Document_Viewer.ViewModels
         /// per-file rules as the text path: cancellation stops the batch, and any other error skips
         /// only that file.
         /// </summary>
-        private void GenerateImageWatermarkFiles(IEnumerable<DocumentOprations.Models.FileItem> filePaths, ImageWaterMarkViewModel settings, string outputPath, CancellationToken cancellationToken)
+        private void GenerateImageWatermarkFiles(IEnumerable<DocumentOprations.Models.FileItem> files, ImageWaterMarkViewModel settings, string outputPath, CancellationToken cancellationToken)
         {
-            foreach (var item in filePaths)
+            foreach (var item in files)
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
@@ -969,9 +969,9 @@ namespace Document_Viewer.ViewModels
         /// Writes one date/time-watermarked copy of each file to outputPath. Cancellation stops the
         /// batch, and any other error skips only that file.
         /// </summary>
-        private void GenerateDateTimeWatermarkFiles(IEnumerable<DocumentOprations.Models.FileItem> filePaths, DateTimeWatermarkViewModel settings, string outputPath, CancellationToken cancellationToken)
+        private void GenerateDateTimeWatermarkFiles(IEnumerable<DocumentOprations.Models.FileItem> files, DateTimeWatermarkViewModel settings, string outputPath, CancellationToken cancellationToken)
         {
-            foreach (var item in filePaths)
+            foreach (var item in files)
             {
                 cancellationToken.ThrowIfCancellationRequested();
 

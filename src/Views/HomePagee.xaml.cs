@@ -9,7 +9,7 @@ using DocumentOprations.Models;
 namespace Document_Viewer.Views
 {
     /// <summary>
-    /// Interaction logic for HomePage.xaml
+    /// Interaction logic for HomePagee.xaml
     /// </summary>
     public partial class HomePagee : UserControl
     {

@@ -10,10 +10,10 @@ namespace Document_Viewer.Views
 {
     public partial class RemoverPage : UserControl
     {
-        public RemoverPage(ObservableCollection<DocumentOprations.Models.FileItem> selectedFile, string outputFolder)
+        public RemoverPage(ObservableCollection<DocumentOprations.Models.FileItem> selectedFiles, string outputFolder)
         {
             InitializeComponent();
-            DataContext = new RemoverPageViewModel(selectedFile, outputFolder);
+            DataContext = new RemoverPageViewModel(selectedFiles, outputFolder);
         }
 
         /// <summary>
