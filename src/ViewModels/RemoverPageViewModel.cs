@@ -809,7 +809,6 @@ namespace Document_Viewer.ViewModels
                 }
                 finally
                 {
-                    IsRemoving = false;
                     // The extraction folder is deleted after every run, so the preview files are
                     // gone. The selection keys are already built at this point, and the PDFs are
                     // read again from disk.
@@ -819,7 +818,6 @@ namespace Document_Viewer.ViewModels
             catch (OperationCanceledException ex)
             {
                 progressWindow?.Close();
-                IsRemoving = false;
                 logger.WriteLog(ex.ToString(), 1059, nameof(RemoveAsync));
             }
             catch (Exception ex)
